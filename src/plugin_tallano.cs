@@ -2133,7 +2133,7 @@ namespace plugins
         private static string CaminhoNaPasta(string pasta, string nome)
         {
             string baseFull = Path.GetFullPath(pasta).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string full = Path.GetFullPath(pasta + "\\" + nome);
+            string full = Path.GetFullPath(Path.Combine(pasta, nome));
             if (!full.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
             {
                 throw new UnauthorizedAccessException("Arquivo " + nome + " fora da pasta " + pasta);
