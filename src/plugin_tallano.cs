@@ -1980,7 +1980,7 @@ namespace plugins
                                 "<DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico>" +
                                     "<Rps>" +
                                         "<IdentificacaoRps>" +
-                                            "<Numero>" + numero[0].InnerText + "</Numero>" +
+                                            "<Numero>" + numero[1].InnerText + "</Numero>" +
                                             "<Serie>" + serie[0].InnerText + "</Serie>" +
                                             "<Tipo>" + tipo[0].InnerText + "</Tipo></IdentificacaoRps>" +
                                             "<DataEmissao>" + dataEmLote + "T00:00:00</DataEmissao>" +
