@@ -304,6 +304,10 @@ namespace nfse_tallano
     [XmlType(Namespace = Abrasf.NAMESPACE)]
     public class tcInfNfse
     {
+        public string Numero;
+        public string CodigoVerificacao;
+        public DateTime DataEmissao;
+        public tcDeclaracaoPrestacaoServico DeclaracaoPrestacaoServico;
     }
 
     [XmlType(Namespace = Abrasf.NAMESPACE)]

@@ -784,6 +784,8 @@ namespace plugins
                 nfse_tallano.tcInfNfse nfseOrig = arrRet.CompNfse[0].Nfse.InfNfse;
                 nfsetipos.tcInfNfse nfseDest = ret[0].Nfse.InfNfse;
 
+                this.ConverteNfse(nfseOrig, nfseDest);
+
                 ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)dest.Item).CompNfse = ret;
             }
 
@@ -859,6 +861,23 @@ namespace plugins
 
         private void ConverteNfse(nfse_tallano.tcInfNfse nfseOrig, nfsetipos.tcInfNfse nfseDest)
         {
+            nfseDest.Numero = nfseOrig.Numero;
+            nfseDest.CodigoVerificacao = nfseOrig.CodigoVerificacao;
+            nfseDest.DataEmissao = nfseOrig.DataEmissao;
+
+            nfseDest.DeclaracaoPrestacaoServico = new nfsetipos.tcDeclaracaoPrestacaoServico();
+            nfseDest.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new nfsetipos.tcInfDeclaracaoPrestacaoServico();
+            nfse_tallano.tcInfDeclaracaoPrestacaoServico originf = nfseOrig.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
+            nfsetipos.tcInfDeclaracaoPrestacaoServico destinf = nfseDest.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
+
+            destinf.Rps = new nfsetipos.tcInfRps();
+            destinf.Rps.IdentificacaoRps = new nfsetipos.tcIdentificacaoRps();
+            destinf.Rps.IdentificacaoRps.Numero = originf.Rps.IdentificacaoRps.Numero;
+            destinf.Rps.IdentificacaoRps.Serie = originf.Rps.IdentificacaoRps.Serie;
+            destinf.Rps.IdentificacaoRps.Tipo = originf.Rps.IdentificacaoRps.Tipo;
+            destinf.Rps.DataEmissao = originf.Rps.DataEmissao;
+            destinf.Rps.Status = originf.Rps.Status;
+            destinf.Competencia = originf.Competencia;
         }
 
         private void GravaRetornoConsultarLote(string resposta, string chave)

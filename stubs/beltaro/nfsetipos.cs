@@ -306,6 +306,10 @@ namespace nfsetipos
     [XmlType(Namespace = Abrasf.NAMESPACE)]
     public class tcInfNfse
     {
+        public string Numero;
+        public string CodigoVerificacao;
+        public DateTime DataEmissao;
+        public tcDeclaracaoPrestacaoServico DeclaracaoPrestacaoServico;
     }
 
     [XmlType(Namespace = Abrasf.NAMESPACE)]
