@@ -40,6 +40,27 @@ namespace plugins
             }
         }
 
+        public void BeltaroCancelarNfse(nfsetipos.BeltaroCancelarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
+        {
+            Log.WriteLine("plugin_tallano BeltaroCancelarNfse " + VERSAO);
+
+            String orig = Serializa(this.ConverteCancelarNfseEnvio(envio.CancelarNfseEnvio));
+            Log.WriteLine("ENVIO convertido\r\n" + orig);
+
+            proxy.NfseWS wsProxy = new proxy.NfseWS();
+            wsProxy.Url = url;
+            wsProxy.ClientCertificates.Add(certificado);
+            string resp = wsProxy.CancelarNfse(CABECALHO, orig);
+            Log.WriteLine("RESPOSTA\r\n" + resp);
+
+            XmlSerializer serializer = new XmlSerializer(typeof(sn.CancelarNfseResposta));
+            sn.CancelarNfseResposta orig1 = (sn.CancelarNfseResposta)serializer.Deserialize(new StringReader(resp));
+
+            bool erros = false;
+            resposta = Serializa(this.ConverteCancelarNfseResposta(orig1, resp, ref erros));
+            Log.WriteLine("RESPOSTA convertida\r\n" + resposta);
+        }
+
         private static string Serializa(object objeto)
         {
             MemoryStream stream = new MemoryStream();

@@ -24,5 +24,12 @@ namespace proxy_tallano
         {
             return (string)this.Invoke("ConsultarNfseFaixa", new object[] { nfseCabecMsg, nfseDadosMsg })[0];
         }
+
+        [SoapDocumentMethod(NAMESPACE + "/CancelarNfse", RequestNamespace = NAMESPACE, ResponseNamespace = NAMESPACE, Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("outputXML", Form = XmlSchemaForm.Unqualified)]
+        public string CancelarNfse([XmlElement(Form = XmlSchemaForm.Unqualified)] string nfseCabecMsg, [XmlElement(Form = XmlSchemaForm.Unqualified)] string nfseDadosMsg)
+        {
+            return (string)this.Invoke("CancelarNfse", new object[] { nfseCabecMsg, nfseDadosMsg })[0];
+        }
     }
 }

@@ -313,6 +313,13 @@ namespace nfsetipos
     }
 
     [XmlType(Namespace = Abrasf.NAMESPACE)]
+    [XmlRoot(Namespace = Abrasf.NAMESPACE)]
+    public class BeltaroCancelarNfseEnvio
+    {
+        public CancelarNfseEnvio CancelarNfseEnvio;
+    }
+
+    [XmlType(Namespace = Abrasf.NAMESPACE)]
     public class CancelarNfseEnvio
     {
         public tcPedidoCancelamento Pedido;
@@ -351,7 +358,7 @@ namespace nfsetipos
         public object Item;
     }
 
-    [XmlType(Namespace = Abrasf.NAMESPACE)]
+    [XmlType("NfseCancelamento", Namespace = Abrasf.NAMESPACE)]
     public class tcCancelamentoNfse
     {
         [XmlAttribute]
