@@ -566,6 +566,7 @@ namespace plugins
 
                         nfse_tallano.tcEnderecoExterior destEx = new nfse_tallano.tcEnderecoExterior();
                         destEx.CodigoPais = orgServ.CodigoPais.ToString().Trim();
+                        desttom.Item = destEx;
                     }
                     else
                     {
@@ -878,6 +879,8 @@ namespace plugins
             destinf.Rps.DataEmissao = originf.Rps.DataEmissao;
             destinf.Rps.Status = originf.Rps.Status;
             destinf.Competencia = originf.Competencia;
+            destinf.OptanteSimplesNacional = originf.OptanteSimplesNacional;
+            destinf.IncentivoFiscal = originf.IncentivoFiscal;
         }
 
         private void GravaRetornoConsultarLote(string resposta, string chave)

@@ -28,6 +28,8 @@ namespace tests
 
             Assert.Equal(new[] { "1", "101" }, Valores(resposta, "Numero"));
             Assert.Equal(new[] { "A" }, Valores(resposta, "Serie"));
+            Assert.Equal(new[] { "2" }, Valores(resposta, "OptanteSimplesNacional"));
+            Assert.Equal(new[] { "2" }, Valores(resposta, "IncentivoFiscal"));
             Assert.Equal(Valores(File.ReadAllText("controle/11222333000181.1"), "CodigoVerificacao")[0], Valores(resposta, "CodigoVerificacao")[0]);
         }
 

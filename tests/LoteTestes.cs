@@ -88,11 +88,13 @@ namespace tests
             BeltaroEnviarLoteRpsEnvio envio = Amostra<BeltaroEnviarLoteRpsEnvio>("enviar.xml");
             envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.ItemListaServico = "99.99";
             envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.ExigibilidadeISS = 6;
+            envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Tomador.Endereco.Uf = "EX";
+            envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.CodigoPais = "1058";
             Enviar(envio);
 
             string rps101 = File.ReadAllText("controle/" + CNPJ + ".101");
             Assert.Equal(new[] { "01.01" }, Valores(rps101, "ItemListaServico"));
-            Assert.Equal(new[] { "SP" }, Valores(rps101, "Uf"));
+            Assert.Equal(new[] { "1058" }, Valores(rps101, "EnderecoExterior"));
             Assert.Equal(new[] { "3550308" }, Valores(rps101, "MunicipioIncidencia"));
             Assert.Equal(new[] { "1133334444" }, Valores(rps101, "Telefone"));
             Assert.Equal(new[] { "contato@cliente.exemplo" }, Valores(rps101, "Email"));
