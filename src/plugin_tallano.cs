@@ -12,6 +12,7 @@ using sn = nfse_tallano;
 using proxy = proxy_tallano;
 using Funcoes;
 using System.Net.Security;
+using System.Security;
 
 namespace plugins
 {
@@ -95,6 +96,8 @@ namespace plugins
                 catch
                 {
                     respostaCons = "<ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + envio.ConsultarLoteRpsEnvio.Protocolo + " não encontrado na pasta controle!</Mensagem><Correcao>Verifique mensagem retornada</Correcao></MensagemRetorno></ListaMensagemRetorno>";
+                    resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + respostaCons + "</ConsultarLoteRpsResposta>";
+                    return;
                 }
 
                 string numLote = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + controle;
@@ -114,6 +117,8 @@ namespace plugins
                 catch
                 {
                     respostaCons = "<ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + numLote + " não encontrado na pasta controle!</Mensagem><Correcao>Verifique mensagem retornada</Correcao></MensagemRetorno></ListaMensagemRetorno>";
+                    resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + respostaCons + "</ConsultarLoteRpsResposta>";
+                    return;
                 }
 
                 respostaConsultaLote = respostaConsultaLote.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>", "");
@@ -154,6 +159,8 @@ namespace plugins
             catch
             {
                 respostaCons = "<ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + numLote + " não encontrado na pasta controle!</Mensagem><Correcao>Verifique mensagem retornada</Correcao></MensagemRetorno></ListaMensagemRetorno>";
+                resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + respostaCons + "</ConsultarNfseRpsResposta>";
+                return;
             }
 
             respostaConsultaLote = respostaConsultaLote.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>", "");
@@ -633,7 +640,7 @@ namespace plugins
                 }
 
                 String num = dest.LoteRps.Prestador.CpfCnpj.Item + "." + dest.LoteRps.NumeroLote;
-                StreamWriter fs = new StreamWriter("controle" + "\\" + num);
+                StreamWriter fs = new StreamWriter("controle" + "\\" + num, i > 0);
                 fs.WriteLine(chave);
                 fs.Close();
             }
@@ -678,17 +685,20 @@ namespace plugins
             {
                 dest.Situacao = 4;
                 dest.Item = new nfsetipos.ConsultarLoteRpsRespostaListaNfse();
-                nfsetipos.tcCompNfse[] ret = new nfsetipos.tcCompNfse[1];
-                ret[0] = new nfsetipos.tcCompNfse();
                 sn.ConsultarLoteRpsRespostaListaNfse arr = (sn.ConsultarLoteRpsRespostaListaNfse)orig.Item;
-                ret[0].Nfse = new nfsetipos.tcNfse();
-                ret[0].Nfse.versao = "2.00";
-                ret[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
+                nfsetipos.tcCompNfse[] ret = new nfsetipos.tcCompNfse[arr.CompNfse.Length];
+                for (int i = 0; i < ret.Length; i++)
+                {
+                    ret[i] = new nfsetipos.tcCompNfse();
+                    ret[i].Nfse = new nfsetipos.tcNfse();
+                    ret[i].Nfse.versao = "2.00";
+                    ret[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
 
-                nfse_tallano.tcInfNfse nfseOrig = arr.CompNfse[0].Nfse.InfNfse;
-                nfsetipos.tcInfNfse nfseDest = ret[0].Nfse.InfNfse;
+                    nfse_tallano.tcInfNfse nfseOrig = arr.CompNfse[i].Nfse.InfNfse;
+                    nfsetipos.tcInfNfse nfseDest = ret[i].Nfse.InfNfse;
 
-                this.ConverteNfse(nfseOrig, nfseDest);
+                    this.ConverteNfse(nfseOrig, nfseDest);
+                }
 
                 ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)dest.Item).CompNfse = ret;
 
@@ -775,17 +785,20 @@ namespace plugins
             {
                 dest.Item = new nfsetipos.ConsultarNfseFaixaRespostaListaNfse();
 
-                nfsetipos.tcCompNfse[] ret = new nfsetipos.tcCompNfse[1];
-                ret[0] = new nfsetipos.tcCompNfse();
                 nfse_tallano.ConsultarNfseFaixaRespostaListaNfse arrRet = (nfse_tallano.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
-                ret[0].Nfse = new nfsetipos.tcNfse();
-                ret[0].Nfse.versao = "2.00";
-                ret[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
+                nfsetipos.tcCompNfse[] ret = new nfsetipos.tcCompNfse[arrRet.CompNfse.Length];
+                for (int i = 0; i < ret.Length; i++)
+                {
+                    ret[i] = new nfsetipos.tcCompNfse();
+                    ret[i].Nfse = new nfsetipos.tcNfse();
+                    ret[i].Nfse.versao = "2.00";
+                    ret[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
 
-                nfse_tallano.tcInfNfse nfseOrig = arrRet.CompNfse[0].Nfse.InfNfse;
-                nfsetipos.tcInfNfse nfseDest = ret[0].Nfse.InfNfse;
+                    nfse_tallano.tcInfNfse nfseOrig = arrRet.CompNfse[i].Nfse.InfNfse;
+                    nfsetipos.tcInfNfse nfseDest = ret[i].Nfse.InfNfse;
 
-                this.ConverteNfse(nfseOrig, nfseDest);
+                    this.ConverteNfse(nfseOrig, nfseDest);
+                }
 
                 ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)dest.Item).CompNfse = ret;
             }
@@ -1420,12 +1433,12 @@ namespace plugins
                         }
                         else
                         {
-                            resposta += "<Mensagem>" + itemRetorno.InnerText + "</Mensagem>";
+                            resposta += "<Mensagem>" + SecurityElement.Escape(itemRetorno.InnerText) + "</Mensagem>";
                         }
                     }
                     if (itemRetorno.LocalName.Equals("Correcao"))
                     {
-                        resposta += "<Correcao>" + itemRetorno.InnerText + "</Correcao>";
+                        resposta += "<Correcao>" + SecurityElement.Escape(itemRetorno.InnerText) + "</Correcao>";
                     }
 
                 }

@@ -26,10 +26,10 @@ namespace tests
 
             string resposta = ConsultarFaixa("1", "2");
 
-            Assert.Equal(new[] { "1", "101" }, Valores(resposta, "Numero"));
-            Assert.Equal(new[] { "A" }, Valores(resposta, "Serie"));
-            Assert.Equal(new[] { "2" }, Valores(resposta, "OptanteSimplesNacional"));
-            Assert.Equal(new[] { "2" }, Valores(resposta, "IncentivoFiscal"));
+            Assert.Equal(new[] { "1", "101", "2", "102" }, Valores(resposta, "Numero"));
+            Assert.Equal(new[] { "A", "A" }, Valores(resposta, "Serie"));
+            Assert.Equal(new[] { "2", "2" }, Valores(resposta, "OptanteSimplesNacional"));
+            Assert.Equal(new[] { "2", "2" }, Valores(resposta, "IncentivoFiscal"));
             Assert.Equal(Valores(File.ReadAllText("controle/11222333000181.1"), "CodigoVerificacao")[0], Valores(resposta, "CodigoVerificacao")[0]);
         }
 
@@ -64,9 +64,10 @@ namespace tests
         {
             plugin_tallano plugin = new plugin_tallano();
 
-            ConsultarLoteRpsResposta lote = plugin.ConverteConsultarLoteRpsResposta(Le<sn.ConsultarLoteRpsResposta>("ConsultarLoteRpsResposta", "<ListaNfse>" + COMPNFSE + "</ListaNfse>"));
+            ConsultarLoteRpsResposta lote = plugin.ConverteConsultarLoteRpsResposta(Le<sn.ConsultarLoteRpsResposta>("ConsultarLoteRpsResposta", "<ListaNfse>" + COMPNFSE + COMPNFSE + "</ListaNfse>"));
             tcInfNfse nfse = ((ConsultarLoteRpsRespostaListaNfse)lote.Item).CompNfse[0].Nfse.InfNfse;
             Assert.Equal(4, lote.Situacao);
+            Assert.Equal(2, ((ConsultarLoteRpsRespostaListaNfse)lote.Item).CompNfse.Length);
             Assert.Equal("7", nfse.Numero);
             Assert.Equal("AB12", nfse.CodigoVerificacao);
             Assert.Equal("55", nfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero);

@@ -71,15 +71,14 @@ namespace tests
         public void ConsultasSemArquivoDeControleDevolvemErro()
         {
             BeltaroConsultarLoteRpsEnvio lote = Amostra<BeltaroConsultarLoteRpsEnvio>("consultarlote.xml");
-            Assert.Equal(new[] { "E97" }, Valores(ConsultarLote(lote), "Codigo"));
+            Assert.Equal(new[] { "99" }, Valores(ConsultarLote(lote), "Codigo"));
 
             lote.ConsultarLoteRpsEnvio.Protocolo = "2026.1";
             string resposta = ConsultarLote(lote);
             Assert.Equal(new[] { "3" }, Valores(resposta, "Situacao"));
             Assert.Contains("não encontrado na pasta lotes", resposta);
 
-            // a mensagem traz ex.ToString(), que no Mono tem "<" no rastro da pilha: a resposta não é XML bem formado
-            Assert.Contains("<Codigo>E99</Codigo>", ConsultarRps("consultarrps101.xml"));
+            Assert.Equal(new[] { "99" }, Valores(ConsultarRps("consultarrps101.xml"), "Codigo"));
         }
 
         [Fact]
