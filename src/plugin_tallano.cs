@@ -19,8 +19,8 @@ namespace plugins
     public partial class plugin_tallano : IPluginSolucao
     {
 
-        private const string VERSAONOVA = "2"; // 2
-        private const string VERSAO = "v2 25/01/2023"; // v2 25/01/2023
+        private const string VERSAONOVA = "2";
+        private const string VERSAO = "v2 25/01/2023";
         private const string NAMESPACE = "http://www.abrasf.org.br/nfse.xsd";
         private const string PLUGIN = "plugin_tallano";
         private const String CABECALHO = "<cabecalho versao=\"2.04\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" " +
