@@ -244,7 +244,7 @@ namespace plugins
             dest.LoteRps.NumeroLote = orig.EnviarLoteRpsEnvio.LoteRps.NumeroLote;
             dest.LoteRps.Prestador = new nfse_tallano.tcIdentificacaoPessoaEmpresa();
             dest.LoteRps.Prestador.CpfCnpj = new nfse_tallano.tcCpfCnpj();
-            dest.LoteRps.Prestador.CpfCnpj.ItemElementName = (nfse_tallano.ItemChoiceType)(orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+            dest.LoteRps.Prestador.CpfCnpj.ItemElementName = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? nfse_tallano.ItemChoiceType.Cnpj : nfse_tallano.ItemChoiceType.Cpf;
             dest.LoteRps.Prestador.CpfCnpj.Item = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
             dest.LoteRps.Prestador.InscricaoMunicipal = orig.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal;
             dest.LoteRps.QuantidadeRps = orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps;
@@ -337,7 +337,7 @@ namespace plugins
 
                 destinf.Prestador = new nfse_tallano.tcIdentificacaoPessoaEmpresa();
                 destinf.Prestador.CpfCnpj = new nfse_tallano.tcCpfCnpj();
-                destinf.Prestador.CpfCnpj.ItemElementName = (nfse_tallano.ItemChoiceType)(orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+                destinf.Prestador.CpfCnpj.ItemElementName = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? nfse_tallano.ItemChoiceType.Cnpj : nfse_tallano.ItemChoiceType.Cpf;
                 destinf.Prestador.CpfCnpj.Item = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
                 destinf.Prestador.InscricaoMunicipal = orig.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal;
 
@@ -350,7 +350,7 @@ namespace plugins
                     if (orgtom.IdentificacaoTomador.CpfCnpj != null)
                     {
                         desttom.IdentificacaoTomador.CpfCnpj = new nfse_tallano.tcCpfCnpj();
-                        desttom.IdentificacaoTomador.CpfCnpj.ItemElementName = (nfse_tallano.ItemChoiceType)(orgtom.IdentificacaoTomador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+                        desttom.IdentificacaoTomador.CpfCnpj.ItemElementName = orgtom.IdentificacaoTomador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? nfse_tallano.ItemChoiceType.Cnpj : nfse_tallano.ItemChoiceType.Cpf;
                         desttom.IdentificacaoTomador.CpfCnpj.Item = orgtom.IdentificacaoTomador.CpfCnpj.Item;
                     }
                     desttom.IdentificacaoTomador.InscricaoMunicipal = orgtom.IdentificacaoTomador.InscricaoMunicipal;
@@ -444,7 +444,7 @@ namespace plugins
             dest.LoteRps.NumeroLote = orig.EnviarLoteRpsEnvio.LoteRps.NumeroLote;
             dest.LoteRps.Prestador = new nfse_tallano.tcIdentificacaoPessoaEmpresa();
             dest.LoteRps.Prestador.CpfCnpj = new nfse_tallano.tcCpfCnpj();
-            dest.LoteRps.Prestador.CpfCnpj.ItemElementName = (nfse_tallano.ItemChoiceType)(orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+            dest.LoteRps.Prestador.CpfCnpj.ItemElementName = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? nfse_tallano.ItemChoiceType.Cnpj : nfse_tallano.ItemChoiceType.Cpf;
             dest.LoteRps.Prestador.CpfCnpj.Item = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
             dest.LoteRps.Prestador.InscricaoMunicipal = orig.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal;
             dest.LoteRps.QuantidadeRps = orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps;
@@ -536,7 +536,7 @@ namespace plugins
 
                 destinf.Prestador = new nfse_tallano.tcIdentificacaoPessoaEmpresa();
                 destinf.Prestador.CpfCnpj = new nfse_tallano.tcCpfCnpj();
-                destinf.Prestador.CpfCnpj.ItemElementName = (nfse_tallano.ItemChoiceType)(orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+                destinf.Prestador.CpfCnpj.ItemElementName = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? nfse_tallano.ItemChoiceType.Cnpj : nfse_tallano.ItemChoiceType.Cpf;
                 destinf.Prestador.CpfCnpj.Item = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
                 destinf.Prestador.InscricaoMunicipal = orig.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal;
 
@@ -549,7 +549,7 @@ namespace plugins
                     if (orgtom.IdentificacaoTomador.CpfCnpj != null)
                     {
                         desttom.IdentificacaoTomador.CpfCnpj = new nfse_tallano.tcCpfCnpj();
-                        desttom.IdentificacaoTomador.CpfCnpj.ItemElementName = (nfse_tallano.ItemChoiceType)(orgtom.IdentificacaoTomador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+                        desttom.IdentificacaoTomador.CpfCnpj.ItemElementName = orgtom.IdentificacaoTomador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? nfse_tallano.ItemChoiceType.Cnpj : nfse_tallano.ItemChoiceType.Cpf;
                         desttom.IdentificacaoTomador.CpfCnpj.Item = orgtom.IdentificacaoTomador.CpfCnpj.Item;
                     }
                     desttom.IdentificacaoTomador.InscricaoMunicipal = orgtom.IdentificacaoTomador.InscricaoMunicipal;
@@ -661,7 +661,7 @@ namespace plugins
 
             dest.Prestador = new sn.tcIdentificacaoPessoaEmpresa();
             dest.Prestador.CpfCnpj = new sn.tcCpfCnpj();
-            dest.Prestador.CpfCnpj.ItemElementName = (sn.ItemChoiceType)(orig.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+            dest.Prestador.CpfCnpj.ItemElementName = orig.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? sn.ItemChoiceType.Cnpj : sn.ItemChoiceType.Cpf;
             dest.Prestador.CpfCnpj.Item = orig.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item;
 
             dest.Protocolo = orig.ConsultarLoteRpsEnvio.Protocolo;
@@ -713,7 +713,7 @@ namespace plugins
 
             dest.Prestador = new sn.tcIdentificacaoPessoaEmpresa();
             dest.Prestador.CpfCnpj = new sn.tcCpfCnpj();
-            dest.Prestador.CpfCnpj.ItemElementName = (sn.ItemChoiceType)(orig.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+            dest.Prestador.CpfCnpj.ItemElementName = orig.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? sn.ItemChoiceType.Cnpj : sn.ItemChoiceType.Cpf;
             dest.Prestador.CpfCnpj.Item = orig.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item;
             dest.Prestador.InscricaoMunicipal = orig.ConsultarNfseRpsEnvio.Prestador.InscricaoMunicipal;
             dest.IdentificacaoRps = new sn.tcIdentificacaoRps();
@@ -758,7 +758,7 @@ namespace plugins
 
             dest.Prestador = new sn.tcIdentificacaoPessoaEmpresa();
             dest.Prestador.CpfCnpj = new sn.tcCpfCnpj();
-            dest.Prestador.CpfCnpj.ItemElementName = (sn.ItemChoiceType)(orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+            dest.Prestador.CpfCnpj.ItemElementName = orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? sn.ItemChoiceType.Cnpj : sn.ItemChoiceType.Cpf;
             dest.Prestador.CpfCnpj.Item = orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item;
             dest.Prestador.InscricaoMunicipal = orig.ConsultarNfseFaixaEnvio.Prestador.InscricaoMunicipal;
 
@@ -815,7 +815,7 @@ namespace plugins
 
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse = new sn.tcIdentificacaoNfse();
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj = new sn.tcCpfCnpj();
-            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName = (sn.ItemChoiceType)(orig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? 0 : 1);
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName = orig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cnpj ? sn.ItemChoiceType.Cnpj : sn.ItemChoiceType.Cpf;
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item = orig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal = orig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal;
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero = orig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero;
