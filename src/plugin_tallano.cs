@@ -2027,7 +2027,6 @@ namespace plugins
                 else // se nao tem notas pegar mensagen retorno
                 {
                     XmlNodeList Return = xmlResposta.GetElementsByTagName("return","*");
-                    String ret = "";
                     foreach (XmlNode retorno0 in Return)
                     {
                         resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>1</Situacao>" +
@@ -2067,24 +2066,20 @@ namespace plugins
                 Log.WriteLine("Resposta convertida: \n" + resposta);
 
                 XmlNodeList DataRecebimento = null;
-                XmlNodeList DataRecebimentoLote = null;
                 XmlNodeList numero = null;
                 XmlNodeList serie = null;
                 XmlNodeList tipo = null;
                 XmlNodeList codigoVerificacao = null;
-                XmlNodeList optanteSimples = null;
                 XmlNodeList itemIdentificacao = null;
 
                 string numeroRps = "";
 
                 xmlResposta.LoadXml(respostasintese);
                 DataRecebimento = xmlResposta.GetElementsByTagName("DataEmissao", "*");
-                DataRecebimentoLote = xmlResposta.GetElementsByTagName("DataEmissao", "*");
                 numero = xmlResposta.GetElementsByTagName("Numero", "*");
                 serie = xmlResposta.GetElementsByTagName("Serie", "*");
                 tipo = xmlResposta.GetElementsByTagName("Tipo", "*");
                 codigoVerificacao = xmlResposta.GetElementsByTagName("CodigoVerificacao", "*");
-                optanteSimples = xmlResposta.GetElementsByTagName("OptanteSimplesNacional", "*");
 
                 var dateEmissao = DataRecebimento.Count > 0 ? DataRecebimento[0].InnerText.Substring(0, 10).Trim() : "";
 
