@@ -137,7 +137,6 @@ namespace plugins
 
             sn.ConsultarNfseRpsEnvio consultarNfseRpsEnvio = this.ConverteConsultarNfseRpsEnvio(envio);
 
-            string controle = "";
             string pasta = "controle";
             string respostaCons = "";
             string respostaConsultaLote = "";
