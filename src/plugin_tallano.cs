@@ -2025,11 +2025,11 @@ namespace plugins
                 }
                 else // se nao tem notas pegar mensagen retorno
                 {
-                    XmlNodeList Return = xmlResposta.GetElementsByTagName("return","*");
-                    foreach (XmlNode retorno0 in Return)
+                    XmlNodeList retornos = xmlResposta.GetElementsByTagName("return","*");
+                    foreach (XmlNode retorno in retornos)
                     {
                         resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>1</Situacao>" +
-                          "<ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + retorno0.InnerText + "</Mensagem>" +
+                          "<ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + retorno.InnerText + "</Mensagem>" +
                           "<Correcao></Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
                     } 
                 }
